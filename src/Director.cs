@@ -123,6 +123,7 @@ public class Director : MonoBehaviour {
   }
   public void PopBackState()
   {
+    isBackStateFresh = false;
   }
   public void ShowHelpWithOption(int key, GameObject currStage)
   {

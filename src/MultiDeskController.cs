@@ -11,9 +11,19 @@ public enum GameType
 {
     ONE_DEVICE = 0,
     MULTIPLAYER = 1,
+    SINGLE = 2,
+    ON_CHIPS = 3,
+    ON_CHIPS_CONTINUE = 4,
+}
+
+public enum States
+{
+    SETUP = 0,
+    WORK = 1,
 }
 
 public delegate void GameCallback();
+public delegate void GameCallbackInt(int _value);
 
 public class MultiDeskController : MonoBehaviour
 {

@@ -3,6 +3,19 @@ using System.Collections;
 using UnityEngine;
 using ServerClasses;
 
+public enum UserPicScope
+{
+	Friends,
+	All
+}
+
+public enum UserPicSorting
+{
+	Chips,
+	Raiting,
+	Score
+}
+
 public class UserPicController : MonoBehaviour
 {
 	public GameObject InviteBtn;

@@ -1,5 +1,26 @@
 namespace ServerClasses
 {
+    /// <summary>
+    /// VIP flags; each value is also the number of its VIP room.
+    /// </summary>
+    [System.Flags]
+    public enum SubscribeType
+    {
+        None = 0,
+        Silver = 1,
+        Gold = 2,
+        Platinum = 4,
+    }
+
+    /// <summary>
+    /// The answer of farkle.php?m=6: the messages queued for this player.
+    /// </summary>
+    public class MessageData
+    {
+        public string Error;
+        public string[] Data;
+    }
+
     public class FBUser
     {
         public long uid;
