@@ -1,0 +1,97 @@
+// Test helper: the scene of the start (Scene.Start) with the server stand-in in process, driven by
+// the start's own commands, with frames in virtual time.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using FarkleStandIn;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public sealed class Play : IDisposable
+{
+    static FarkleServer server;
+    public static string Address;
+    public static FarkleServer Server
+    {
+        get
+        {
+            if (server == null)
+            {
+                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                int port = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                server = new FarkleServer(port, Path.Combine(AppContext.BaseDirectory, "users.txt"));
+                server.Start();
+                Address = "http://127.0.0.1:" + port + "/";
+            }
+            return server;
+        }
+    }
+
+    public readonly string Prefs = Path.GetTempFileName();
+    public readonly StringWriter Log = new StringWriter(), Out = new StringWriter();
+
+    /// <summary>A new launch; a returning player has launched the game before (the same PlayerPrefs file).</summary>
+    public Play(string user = null, bool returning = true, string serverAddress = null)
+    {
+        File.Delete(Prefs);
+        if (returning) File.WriteAllText(Prefs, "IsFirstPlay\t1\nFlurryOK\t1\n");
+        Launch(user, serverAddress);
+    }
+
+    public void Launch(string user, string serverAddress = null)
+    {
+        Host.Reset();
+        FB_Controller.OnAuthCallback = FB_Controller.OnAuthError = FB_Controller.OnAuthTimeout = null;
+        FB_Controller.IsLoggedIn = false;
+        Controllers.PLController = null;
+        Host.Log = Log;
+        Host.Out = Out;
+        string address = serverAddress ?? (Server == null ? null : Address);
+        Scene.Start(address, Address, user, Prefs);
+        Run(0.5f);
+    }
+
+    public string Do(string command)
+    {
+        string result = Screen.Command(command);
+        Run(0.2f);
+        return result;
+    }
+
+    /// <summary>Runs frames of 50 ms of game time, letting real HTTP answers arrive.</summary>
+    public void Run(float seconds)
+    {
+        for (float t = 0; t < seconds; t += 0.05f)
+        {
+            Host.Frame(0.05f);
+            Thread.Sleep(2);
+        }
+    }
+
+    public void Until(Func<bool> condition, float seconds = 20)
+    {
+        for (float t = 0; t < seconds && !condition(); t += 0.05f)
+        {
+            Host.Frame(0.05f);
+            Thread.Sleep(5);
+        }
+        Assert.True(condition(), "timed out; log:\n" + Log);
+    }
+
+    public string Look() { return Screen.Look(); }
+
+    public bool Shows(string text) { return Look().Contains(text); }
+
+    public void Dispose()
+    {
+        Host.Reset();
+        File.Delete(Prefs);
+    }
+}
