@@ -172,7 +172,7 @@ public static class Scene
         GameObject shade = Obj("Shade", null, 0, 0);
         MessageController error = Message("Error", 0, "", "", "CloseError");
         MessageController combinations = Message("Combinations", -16, "Combinations",
-            "1: 100, 5: 50, three of a kind: 100 x number, three 1s: 1000, each more of a kind doubles it; three pairs: 750; 1 to 6: 1000", "CloseCombinations");
+            "1: 100, 5: 50, three of a kind: 100 x number, three 1s: 1000, each more of a kind adds as much again; three pairs: 750; 1 to 6: 1000", "CloseCombinations");
         MessageController opponentLeft = Message("OpponentLeft", -12, "Game over", "Your opponent has left the game.", "CloseMessage");
 
         GameObject bonusGo = Obj("DailyBonus", null, 0, 0, -15);

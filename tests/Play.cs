@@ -87,11 +87,34 @@ public sealed class Play : IDisposable
 
     public string Look() { return Screen.Look(); }
 
+    public DeskController Desk { get { return Controllers.Desk; } }
+
+    /// <summary>Throws these numbers onto the desk places 0, 1, 2... through the desk's ManuallyGenerated and ManuallyPlaces.</summary>
+    public void Throw(params int[] numbers)
+    {
+        Desk.ManuallyGenerated.Clear();
+        Desk.ManuallyPlaces.Clear();
+        Desk.ManuallyGenerated.AddRange(numbers.Select(n => n - 1));
+        Desk.ManuallyPlaces.AddRange(Enumerable.Range(0, numbers.Length));
+        Assert.Equal("tapped Roll", Do("tap Roll"));
+        Run(1.1f);
+    }
+
+    /// <summary>Clicks the dice on these desk places.</summary>
+    public void Pick(params int[] places)
+    {
+        foreach (int p in places) Do("click " + (-30 + 10 * p) + " 5");
+    }
+
+    public bool Enabled(string button) { return Look().Contains(" " + button + " [button]"); }
+
     public bool Shows(string text) { return Look().Contains(text); }
 
     public void Dispose()
     {
+        string errors = string.Join("\n", Host.Exceptions);
         Host.Reset();
+        Assert.True(errors.Length == 0, errors);
         File.Delete(Prefs);
     }
 }

@@ -154,6 +154,7 @@ namespace UnityEngine
             objects.Clear(); coroutines.Clear(); invokes.Clear(); whens.Clear(); destroyQueue.Clear(); Exceptions.Clear();
             time = 0; frame = 0; QuitRequested = false;
             Input.Clear();
+            PlayerPrefs.values = null;
         }
 
         // ---- messages by reflection ----

@@ -43,7 +43,7 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         public static string FilePath = "farkle.prefs";
-        static Dictionary<string, string> values;
+        internal static Dictionary<string, string> values;
         static string loadedFrom;
 
         static Dictionary<string, string> Values
