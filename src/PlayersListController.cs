@@ -341,6 +341,7 @@ public class PlayersListController : MonoBehaviour
 	}
 	
 	void ChangeScope() {
+		CorrectionNum = (CorrectionNum + 1)%65565;
 		SortPlayerList();
 		
 		PLContainer.ClearList(true);

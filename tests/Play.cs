@@ -14,35 +14,24 @@ using Xunit;
 
 public sealed class Play : IDisposable
 {
-    static FarkleServer server;
-    public static string Address;
-    public static FarkleServer Server
-    {
-        get
-        {
-            if (server == null)
-            {
-                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                server = new FarkleServer(port, Path.Combine(AppContext.BaseDirectory, "users.txt"));
-                server.Start();
-                Address = "http://127.0.0.1:" + port + "/";
-            }
-            return server;
-        }
-    }
-
+    public readonly FarkleServer Server;
+    public readonly string Address;
     public readonly string Prefs = Path.GetTempFileName();
     public readonly StringWriter Log = new StringWriter(), Out = new StringWriter();
 
-    /// <summary>A new launch; a returning player has launched the game before (the same PlayerPrefs file).</summary>
-    public Play(string user = null, bool returning = true, string serverAddress = null)
+    /// <summary>A new launch with its own server stand-in; a returning player has launched the game before (the same PlayerPrefs file).</summary>
+    public Play(string user = null, bool returning = true, bool tamper = false)
     {
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        Server = new FarkleServer(port, Path.Combine(AppContext.BaseDirectory, "users.txt")) { TamperSignatures = tamper };
+        Server.Start();
+        Address = "http://127.0.0.1:" + port + "/";
         File.Delete(Prefs);
         if (returning) File.WriteAllText(Prefs, "IsFirstPlay\t1\nFlurryOK\t1\n");
-        Launch(user, serverAddress);
+        Launch(user);
     }
 
     public void Launch(string user, string serverAddress = null)
@@ -53,9 +42,21 @@ public sealed class Play : IDisposable
         Controllers.PLController = null;
         Host.Log = Log;
         Host.Out = Out;
-        string address = serverAddress ?? (Server == null ? null : Address);
-        Scene.Start(address, Address, user, Prefs);
+        Scene.Start(serverAddress ?? Address, Address, user, Prefs);
         Run(0.5f);
+    }
+
+    /// <summary>Logs in through the menu's button and waits for the player's data and the leaderboard.</summary>
+    public void Login()
+    {
+        Do("tap LoginWithFB");
+        Until(() => Controllers.PLController.Me != null && Controllers.PLController.ShowHideBtn.controlIsEnabled);
+        Run(2);
+    }
+
+    public User User(string name)
+    {
+        lock (Server) return Server.Users.Values.First(u => u.Name == name);
     }
 
     public string Do(string command)
@@ -114,7 +115,8 @@ public sealed class Play : IDisposable
     {
         string errors = string.Join("\n", Host.Exceptions);
         Host.Reset();
-        Assert.True(errors.Length == 0, errors);
+        Server.Stop();
         File.Delete(Prefs);
+        Assert.True(errors.Length == 0, errors);
     }
 }
