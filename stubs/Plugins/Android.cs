@@ -47,19 +47,19 @@ public static class EtceteraAndroid
     public static void showWebView(string title, string url) { Host.Out.WriteLine("[web view] " + title + ": " + url); }
 }
 
-/// <summary>Every purchase answers unpaid; only a test's own call to PayNextPurchaseForTest pays one.</summary>
+/// <summary>Every purchase answers unpaid; only a test's own call to PayNextPurchaseForTest pays the next one.</summary>
 public static class BillingAndroid
 {
     public static event Action<string> purchaseSucceededEvent;
     public static event Action<string, string> purchaseFailedEvent;
-    static string paidForTest;
+    static bool payNext;
 
-    public static void PayNextPurchaseForTest(string productId) { paidForTest = productId; }
+    public static void PayNextPurchaseForTest() { payNext = true; }
 
     public static void purchaseProduct(string productId)
     {
-        bool paid = paidForTest == productId;
-        paidForTest = null;
+        bool paid = payNext;
+        payNext = false;
         Host.When(() => true, () =>
         {
             if (paid) { if (purchaseSucceededEvent != null) purchaseSucceededEvent(productId); }
