@@ -66,13 +66,13 @@ public sealed class Play : IDisposable
         return result;
     }
 
-    /// <summary>Runs frames of 50 ms of game time, letting real HTTP answers arrive.</summary>
+    /// <summary>Runs frames of 50 ms of game time; the clock waits while HTTP requests are out.</summary>
     public void Run(float seconds)
     {
         for (float t = 0; t < seconds; t += 0.05f)
         {
+            for (int wait = 0; WWW.InFlight > 0 && wait < 5000; wait++) Thread.Sleep(1);
             Host.Frame(0.05f);
-            Thread.Sleep(2);
         }
     }
 
@@ -80,8 +80,8 @@ public sealed class Play : IDisposable
     {
         for (float t = 0; t < seconds && !condition(); t += 0.05f)
         {
-            Host.Frame(0.05f);
-            Thread.Sleep(5);
+            Run(0.05f);
+            Thread.Sleep(1);
         }
         Assert.True(condition(), "timed out; log:\n" + Log);
     }

@@ -14,6 +14,10 @@ namespace UnityEngine
         /// <summary>Host name to the base address that answers for it (the Facebook hosts to the stand-in).</summary>
         public static readonly Dictionary<string, string> HostMap = new Dictionary<string, string>();
 
+        static int inFlight;
+        /// <summary>Requests not answered yet (the host may hold its clock while they run).</summary>
+        public static int InFlight { get { return inFlight; } }
+
         readonly Task task;
         byte[] data = new byte[0];
         string failure;
@@ -25,6 +29,7 @@ namespace UnityEngine
         public WWW(string url, WWWForm form)
         {
             this.url = url;
+            System.Threading.Interlocked.Increment(ref inFlight);
             task = Fetch(Map(url), form);
         }
 
@@ -45,6 +50,10 @@ namespace UnityEngine
             catch (Exception e)
             {
                 failure = e is TaskCanceledException ? "Request timeout" : e.InnerException?.Message ?? e.Message;
+            }
+            finally
+            {
+                System.Threading.Interlocked.Decrement(ref inFlight);
             }
         }
 
