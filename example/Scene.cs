@@ -193,17 +193,8 @@ public static class Scene
         FriendPicsLineController friendsLine = friendsLineGo.AddComponent<FriendPicsLineController>();
         for (int i = 0; i < 5; i++)
         {
-            GameObject pic = Obj("Friend" + (i + 1), friendsLineGo, -20 + 10 * i, 0);
-            UserPicController upc = pic.AddComponent<UserPicController>();
+            UserPicController upc = UserPic(Obj("Friend" + (i + 1), friendsLineGo, -20 + 10 * i, 0), "OnChangeState");
             upc.SimpleMode = true;
-            upc.MaxAvatarSize = new Vector2(5, 5);
-            upc.AvatarMR = Picture("Avatar", pic, 0, 0);
-            upc.NameLabel = Text("Name", pic, 0, 3.5f);
-            upc.ScoreLabel = Text("Score", pic, 0, -3.5f);
-            pic.AddComponent<Collider>().size = new Vector3(6, 6, 1);
-            UIButton tick = pic.AddComponent<UIButton>();
-            tick.scriptWithMethodToInvoke = upc;
-            tick.methodToInvoke = "OnChangeState";
             friendsLine.UserPics.Add(upc);
         }
         GameObject inviteGo = Obj("InviteFriends", null, 0, 0, -12);
@@ -216,11 +207,7 @@ public static class Scene
         invite.SendRequestBtn = Button("SendInvites", inviteGo, -8, -20, invite, "SendRequest");
         Button("CancelInvite", inviteGo, 8, -20, invite, "Cancel");
 
-        GameObject inviteSlot = Obj("InviteSlot", null, 0, 0);
-        InvFriendBtnController inviteSlotBtn = inviteSlot.AddComponent<InvFriendBtnController>();
-        inviteSlotBtn.InviteWindow = inviteGo;
-        Button("InviteFriend", inviteSlot, 0, 0, inviteSlotBtn, "InviteFriends", 6, 6);
-
+        GameObject inviteSlot = InviteButton(null, inviteGo);
         GameObject userPic = Obj("UserPic", null, 0, 0);
         UserPicController userPicTemplate = UserPicTemplate(userPic, inviteGo);
 
@@ -229,7 +216,7 @@ public static class Scene
         TrainingController training = trainingGo.AddComponent<TrainingController>();
         string[] hints = { "Roll the dice", "Pick a scoring die", "Roll the other dice", "Pick dice to make 300", "Save your points",
             "Roll", "Pick the four 1s", "Roll again", "Roll", "Pick all six dice", "Hot dice: roll all six again", "Pick and save", "Roll: the game is yours" };
-        training.Steps = hints.Select((h, i) => Text("Step" + (i + 1), trainingGo, 0, 0, h).gameObject).ToList();
+        training.Steps = hints.Select((h, i) => Text("Step" + i, trainingGo, 0, 0, h).gameObject).ToList();
 
         GameObject gameOverGo = Obj("GameOver", null, 0, 0, -10);
         GameOverController gameOver = gameOverGo.AddComponent<GameOverController>();
@@ -479,7 +466,7 @@ public static class Scene
         return roots;
     }
 
-    static UserPicController UserPicTemplate(GameObject pic, GameObject inviteWindow)
+    static UserPicController UserPic(GameObject pic, string onTap)
     {
         UserPicController upc = pic.AddComponent<UserPicController>();
         upc.MaxAvatarSize = new Vector2(5, 5);
@@ -489,17 +476,28 @@ public static class Scene
         pic.AddComponent<Collider>().size = new Vector3(6, 6, 1);
         UIButton b = pic.AddComponent<UIButton>();
         b.scriptWithMethodToInvoke = upc;
-        b.methodToInvoke = "OnClick";
-        GameObject inviteBtn = Obj("InviteFriend", pic, 0, 0, -0.5f);
-        InvFriendBtnController ifb = inviteBtn.AddComponent<InvFriendBtnController>();
-        ifb.InviteWindow = inviteWindow;
-        inviteBtn.AddComponent<Collider>().size = new Vector3(6, 6, 1);
-        UIButton ib = inviteBtn.AddComponent<UIButton>();
-        ib.scriptWithMethodToInvoke = ifb;
-        ib.methodToInvoke = "InviteFriends";
-        inviteBtn.active = false;
-        upc.InviteBtn = inviteBtn;
+        b.methodToInvoke = onTap;
         return upc;
+    }
+
+    static UserPicController UserPicTemplate(GameObject pic, GameObject inviteWindow)
+    {
+        UserPicController upc = UserPic(pic, "OnClick");
+        upc.InviteBtn = InviteButton(pic, inviteWindow);
+        upc.InviteBtn.active = false;
+        return upc;
+    }
+
+    static GameObject InviteButton(GameObject parent, GameObject inviteWindow)
+    {
+        GameObject go = Obj("InviteFriend", parent, 0, 0, -0.5f);
+        InvFriendBtnController ifb = go.AddComponent<InvFriendBtnController>();
+        ifb.InviteWindow = inviteWindow;
+        go.AddComponent<Collider>().size = new Vector3(6, 6, 1);
+        UIButton b = go.AddComponent<UIButton>();
+        b.scriptWithMethodToInvoke = ifb;
+        b.methodToInvoke = "InviteFriends";
+        return go;
     }
 
     static GameObject ChipsGameOver(string name, string caption, bool win)
