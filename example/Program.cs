@@ -45,7 +45,7 @@ public static class Program
                 string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (words.Length > 0 && words[0] == "quit") { Host.QuitRequested = true; break; }
                 if (words.Length == 2 && words[0] == "wait") { waitUntil = now + double.Parse(words[1], CultureInfo.InvariantCulture); break; }
-                Console.Write(Screen.Command(line).TrimEnd('\n') + "\n");
+                Console.Write(Display.Command(line).TrimEnd('\n') + "\n");
             }
             Host.Frame((float)Math.Min(now - last, 0.1));
             last = now;

@@ -13,7 +13,7 @@ public class LaunchTests
             play.Launch(null);
             Assert.Contains("PlaySolo [button]", play.Look());
             Assert.DoesNotContain("Tutorial", play.Look());
-            Assert.True(Screen.InView(Controllers.director.ChipsText.gameObject));
+            Assert.True(Display.InView(Controllers.director.ChipsText.gameObject));
         }
     }
 }

@@ -92,7 +92,7 @@ public class MultiplayerTests
             play.Run(1.5f);
             Assert.True(Controllers.MultiDesk.Throwing);
             Assert.Equal(1560, play.User("alice").Chips);
-            Assert.False(Screen.InView(Controllers.multiplayerLobby.gameObject));
+            Assert.False(Display.InView(Controllers.multiplayerLobby.gameObject));
             Assert.DoesNotContain("Waiting for an opponent", play.Look());
             List<string> got = bob.Receive();
             Assert.StartsWith("5,", got[0]);
@@ -219,7 +219,7 @@ public class MultiplayerTests
             Controllers.ServerAddress = "http://127.0.0.1:9/";
             play.Run(2);
             Assert.Contains("Message \"Cannot connect to the server\"", play.Look());
-            Assert.True(Screen.InView(Controllers.mainMenuController.gameObject));
+            Assert.True(Display.InView(Controllers.mainMenuController.gameObject));
             Assert.Null(Controllers.MultiDesk);
         }
     }

@@ -15,7 +15,7 @@ public class OnlineTests
         {
             File.AppendAllText(play.Prefs, "HighScore_0\t9000\n");
             play.Launch("alice");
-            Screen.Command("tap LoginWithFB");
+            Display.Command("tap LoginWithFB");
             Assert.Contains("Logging in with Facebook", play.Look());
             play.Until(() => Controllers.PLController.Me != null && Controllers.PLController.Me.ChipsCount == 1600);
             play.Run(1);

@@ -61,7 +61,7 @@ public sealed class Play : IDisposable
 
     public string Do(string command)
     {
-        string result = Screen.Command(command);
+        string result = Display.Command(command);
         Run(0.2f);
         return result;
     }
@@ -86,7 +86,7 @@ public sealed class Play : IDisposable
         Assert.True(condition(), "timed out; log:\n" + Log);
     }
 
-    public string Look() { return Screen.Look(); }
+    public string Look() { return Display.Look(); }
 
     public DeskController Desk { get { return Controllers.Desk; } }
 

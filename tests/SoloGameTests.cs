@@ -56,7 +56,7 @@ public class SoloGameTests
         using (Play play = new Play())
         {
             play.Do("tap PlaySolo");
-            Assert.False(Screen.InView(Controllers.mainMenuController.gameObject));
+            Assert.False(Display.InView(Controllers.mainMenuController.gameObject));
             play.Throw(1, 1, 1, 5, 2, 3);
             play.Pick(0, 1, 2, 3, 4);
             Assert.False(play.Enabled("Save"));
@@ -75,7 +75,7 @@ public class SoloGameTests
             Assert.Contains("Total \"0\"", play.Look());
             Assert.True(play.Enabled("Roll"));
             play.Do("tap Back");
-            Assert.True(Screen.InView(Controllers.mainMenuController.gameObject));
+            Assert.True(Display.InView(Controllers.mainMenuController.gameObject));
         }
     }
 
@@ -91,7 +91,7 @@ public class SoloGameTests
             play.Do("tap HelpLeft");
             Assert.Contains("Help page 4 of 5", play.Look());
             play.Do("key escape");
-            Assert.True(Screen.InView(Controllers.mainMenuController.gameObject));
+            Assert.True(Display.InView(Controllers.mainMenuController.gameObject));
             Assert.False(Host.QuitRequested);
             play.Do("tap HelpLeft");
             play.Do("tap Left");

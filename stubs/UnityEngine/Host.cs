@@ -79,7 +79,6 @@ namespace UnityEngine
             frame++;
             time += deltaTime;
             Time.deltaTime = deltaTime;
-            Time.time = time;
             Input.NextFrame();
 
             for (int pass = 0; pass < 5; pass++)
@@ -346,7 +345,6 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time;
         public static float deltaTime;
     }
 

@@ -119,7 +119,6 @@ namespace UnityEngine
         public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
         public T GetComponent<T>() where T : Component { return _gameObject.GetComponent<T>(); }
         public T GetComponentInChildren<T>() where T : Component { return _gameObject.GetComponentInChildren<T>(); }
-        public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
     }
 
     /// <summary>Positions only: a child's world position is its parent's plus its local position.</summary>

@@ -8,8 +8,8 @@ using System.Net.Http;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor, WindowsEditor, IPhonePlayer, Android }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum RuntimePlatform { IPhonePlayer, Android }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -31,7 +31,6 @@ namespace UnityEngine
     public static class Screen
     {
         public static int width { get { return 800; } }
-        public static int height { get { return 480; } }
     }
 
     public static class SystemInfo
@@ -133,8 +132,6 @@ namespace UnityEngine
         }
 
         public void Stop() { playing.Clear(); }
-
-        public bool isPlaying { get { return playing.Count > 0; } }
 
         public AnimationState this[string clipName] { get { return new AnimationState(clips.Find(c => c.name == clipName)); } }
 

@@ -60,14 +60,13 @@ namespace UnityEngine
         public bool isDone { get { return task.IsCompleted; } }
         public string error { get { return isDone ? failure : null; } }
         public string text { get { return isDone ? Encoding.UTF8.GetString(data) : string.Empty; } }
-        public byte[] bytes { get { return isDone ? data : new byte[0]; } }
 
         /// <summary>A texture with the width and height of the PNG received, or null when it is no PNG.</summary>
         public Texture2D texture
         {
             get
             {
-                byte[] d = bytes;
+                byte[] d = isDone ? data : new byte[0];
                 if (picture == null && d.Length >= 24 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
                     picture = new Texture2D(d[16] << 24 | d[17] << 16 | d[18] << 8 | d[19], d[20] << 24 | d[21] << 16 | d[22] << 8 | d[23]) { name = url };
                 return picture;

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 
-public static class Screen
+public static class Display
 {
     /// <summary>Active, near the origin (where the scripts show a screen) and not scrolled out of its list.</summary>
     public static bool InView(GameObject go)
