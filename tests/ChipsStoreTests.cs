@@ -37,7 +37,7 @@ public class ChipsStoreTests
             Assert.False(play.Enabled("Share"));
             play.Do("tap Continue");
             Assert.Equal(GameType.ON_CHIPS_CONTINUE, play.Desk.typeOfGame);
-            for (int round = 2; round <= 10; round++) { play.Throw(2, 2, 3, 4, 6, 3); play.Run(1.6f); }
+            for (int round = 2; round <= 10; round++) play.Farkle();
             Assert.Contains("Top1 \"5000\"", play.Look());
             play.Do("tap TakeChips");
             play.Until(() => play.User("alice").Chips == 1730);
@@ -53,7 +53,7 @@ public class ChipsStoreTests
             play.Login();
             play.Do("tap PlayChips");
             play.Do("tap StartChipsGame");
-            for (int round = 1; round <= 10; round++) { play.Throw(2, 2, 3, 4, 6, 3); play.Run(1.6f); }
+            for (int round = 1; round <= 10; round++) play.Farkle();
             Assert.Contains("You did not reach the target score", play.Look());
             play.Do("tap PlayAgain");
             Assert.Contains("StartChipsGame [button]", play.Look());
@@ -127,7 +127,7 @@ public class ChipsStoreTests
         using (Play play = new Play())
         {
             play.Do("tap PlaySolo");
-            for (int round = 1; round <= 10; round++) { play.Throw(2, 2, 3, 4, 6, 3); play.Run(1.6f); }
+            for (int round = 1; round <= 10; round++) play.Farkle();
             foreach (string buy in new[] { "BuyOneRound", "BuyTwoRounds", "BuyThreeRounds" })
             {
                 play.Do("tap " + buy);
@@ -138,10 +138,8 @@ public class ChipsStoreTests
             play.Do("tap BuyTwoRounds");
             Assert.Equal(12, play.Desk.RoundsCount);
             Assert.True(play.Enabled("Roll"));
-            play.Throw(2, 2, 3, 4, 6, 3);
-            play.Run(1.6f);
-            play.Throw(2, 2, 3, 4, 6, 3);
-            play.Run(1.6f);
+            play.Farkle();
+            play.Farkle();
             Assert.DoesNotContain("BuyOneRound", play.Look());
             Assert.Contains("Caption \"Game over\"", play.Look());
         }

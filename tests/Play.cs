@@ -101,6 +101,13 @@ public sealed class Play : IDisposable
         Run(1.1f);
     }
 
+    /// <summary>A throw without scoring dice, then the farkle's animation that ends the round.</summary>
+    public void Farkle()
+    {
+        Throw(2, 2, 3, 4, 6, 3);
+        Run(1.6f);
+    }
+
     /// <summary>Clicks the dice on these desk places.</summary>
     public void Pick(params int[] places)
     {

@@ -63,11 +63,7 @@ public class SoloGameTests
             play.Do("click 5 -8");
             Assert.Contains("Line1Score \"1050\"", play.Look());
             play.Do("tap Save");
-            for (int round = 2; round <= 10; round++)
-            {
-                play.Throw(2, 2, 3, 4, 6, 3);
-                play.Run(1.6f);
-            }
+            for (int round = 2; round <= 10; round++) play.Farkle();
             Assert.Contains("BuyOneRound [button]", play.Look());
             play.Do("tap No");
             Assert.Contains("Score \"-1950\"", play.Look());

@@ -87,11 +87,11 @@ public class SoloRulesTests
         using (Play play = new Play())
         {
             play.Do("tap PlaySolo");
-            for (int i = 0; i < 2; i++) { play.Throw(2, 2, 3, 4, 6, 3); play.Run(1.6f); }
+            for (int i = 0; i < 2; i++) play.Farkle();
             play.Throw(1, 1, 1, 2, 3, 4);
             play.Pick(0, 1, 2);
             play.Do("tap Save");
-            for (int i = 0; i < 2; i++) { play.Throw(2, 2, 3, 4, 6, 3); play.Run(1.6f); }
+            for (int i = 0; i < 2; i++) play.Farkle();
             Assert.Equal(1000, play.Desk.ScoreTable.Score);
             play.Throw(2, 2, 3, 4, 6, 3);
             Assert.Equal(0, play.Desk.ScoreTable.Score);
