@@ -413,6 +413,8 @@ public class DeskController : MonoBehaviour {
 		// they end by rounds instead.
 		if (score >= _ReaquestScore && _ReaquestScore > 0) {
 			Debug.Log("Выграл по количеству очков" + _ReaquestScore + " ____ " + _WinnerChips);
+			ThrowButton.controlIsEnabled = false;
+			SaveButton.controlIsEnabled = false;
 			EndGame();
 			return;
 		}

@@ -99,6 +99,7 @@ public class InviteFriendsController : MonoBehaviour
             yield return cc;
             yield return new WaitForSeconds(0.5f);
         }
+        Controllers.director.PopBackState();
         Destroy(gameObject);
     }
 

@@ -428,7 +428,7 @@ public class PlayersListController : MonoBehaviour
 		if(string.IsNullOrEmpty(scReq.error) && string.IsNullOrEmpty(scReq.text)) {
 			Me.ChipsCount -= 100;
 			Controllers.director.ChipsText.Text = Me.ChipsCount.ToString();
-			FriendList.data[sendChipsListID].ChipsCount += 100;
+			Array.Find(FriendList.data, f => f.uid.ToString() == uidToSendChips).ChipsCount += 100;
 			uidToSendChips = string.Empty;
 			sendChipsListID = -1;
 			

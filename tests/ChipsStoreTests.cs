@@ -30,6 +30,7 @@ public class ChipsStoreTests
             HotDiceOfOnes(play);
             play.Do("tap Save");
             Assert.Contains("Multiplied \"My bet was multiplied 2 times!\"", play.Look());
+            Assert.False(play.Enabled("Save") || play.Enabled("Roll"));
             play.Until(() => play.User("alice").Chips == 1630);
             play.Do("tap Share");
             play.Until(() => play.Server.Posts.Count == 1);

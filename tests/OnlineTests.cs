@@ -99,10 +99,12 @@ public class OnlineTests
             play.Login();
             Assert.Equal("SendChips is disabled", play.Do("tap SendChips"));
             play.Do("tap Bob");
+            play.Do("tap ByScore");
             play.Do("tap SendChips");
             play.Until(() => play.User("bob").Chips == 12100);
             Assert.Equal(1500, play.User("alice").Chips);
             Assert.Contains("ChipsText \"1500\"", play.Look());
+            play.Do("tap ByChips");
             Assert.Contains("Score \"12100\" at (-45.0, -28.5)", play.Look());
             Assert.Contains("Score \"1500\" at (-29.0, -28.5)", play.Look());
         }
@@ -124,6 +126,8 @@ public class OnlineTests
             play.Do("tap Friend1 2");
             play.Do("tap SendInvites");
             play.Until(() => !play.Look().Contains("SendInvites"));
+            play.Do("key escape");
+            Assert.True(Host.QuitRequested);
             lock (play.Server)
                 Assert.Equal(new[] { play.User("peggy").Uid, play.User("wendy").Uid }, play.Server.Posts.Select(p => p.To));
         }
