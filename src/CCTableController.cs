@@ -43,7 +43,10 @@ public class CCTableController : MonoBehaviour
 
     public void Create()
     {
-        StartCoroutine(CreateRequest());
+        if (Bet > Controllers.PLController.Me.ChipsCount)
+            Controllers.director.ShowError("You do not have enough chips for this bet.", "Error");
+        else
+            StartCoroutine(CreateRequest());
     }
 
     IEnumerator CreateRequest()

@@ -57,6 +57,8 @@ public class TablesLineController : MonoBehaviour
         Controllers.soundController.PlaySound(1);
         if (tables[slot] == null)
             Controllers.multiplayerLobby.CCtableRef.Show();
+        else if (tables[slot].bet > Controllers.PLController.Me.ChipsCount)
+            Controllers.director.ShowError("You do not have enough chips for this bet.", "Error");
         else
             StartCoroutine(Join(tables[slot]));
     }

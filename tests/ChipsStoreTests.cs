@@ -12,6 +12,7 @@ public class ChipsStoreTests
         play.Throw(1, 1, 1, 1, 1, 1);
         play.Pick(0, 1, 2, 3, 4, 5);
         play.Run(1.1f);
+        if (play.Enabled("CloseCombination")) play.Do("tap CloseCombination");
     }
 
     [Fact]
@@ -92,14 +93,25 @@ public class ChipsStoreTests
     }
 
     [Fact]
-    public void WithFewerThanTenChipsTheChipsGameCannotStart()
+    public void WithFewerThanTenChipsNoChipsGameStartsAndNoTableOverTheChipsIsCreatedOrJoined()
     {
         using (Play play = new Play("carol"))
         {
+            new Rival(play, "dave").CreateTable(50, false);
             lock (play.Server) play.User("carol").LastDay = Today;
             play.Login();
             Assert.Equal("PlayChips is disabled", play.Do("tap PlayChips"));
             Assert.Equal("PlayMulti is disabled", play.Do("tap PlayMulti"));
+            play.Do("tap JoinVIP");
+            play.Do("tap Room50");
+            play.Until(() => play.Shows("Name \"Dave\""));
+            play.Do("tap Dave");
+            Assert.Contains("Message \"You do not have enough chips for this bet.\"", play.Look());
+            play.Do("tap CloseError");
+            play.Do("tap Create table");
+            play.Do("tap CreateTable");
+            Assert.Contains("Message \"You do not have enough chips for this bet.\"", play.Look());
+            lock (play.Server) Assert.True(play.User("carol").Chips == 5 && play.Server.Tables.Count == 1);
         }
     }
 
