@@ -63,14 +63,22 @@ public static class Display
         return text ? text.Text : null;
     }
 
-    /// <summary>Taps the button in view with that name (or label); the n-th one (from 1) in look's order.</summary>
+    /// <summary>Taps the button in view with that name (or label); the n-th one (from 1) in look's order, uncovered ones first.</summary>
     public static string Tap(string name, int n = 1)
     {
         List<UIButton> buttons = Visible().Select(g => g.GetComponent<UIButton>())
-            .Where(b => b && (b.gameObject.name.Replace("(Clone)", "") == name || Label(b.gameObject) == name)).ToList();
+            .Where(b => b && (b.gameObject.name.Replace("(Clone)", "") == name || Label(b.gameObject) == name)).OrderBy(Covered).ToList();
         if (buttons.Count < n) return "no button " + name + " in view";
         UIButton button = buttons[n - 1];
+        if (Covered(button)) return name + " is covered";
         return button.Tap() ? "tapped " + name : name + " is disabled";
+    }
+
+    /// <summary>A touch at the button's centre reaches another collider first (a window over it), as Click's raycast.</summary>
+    static bool Covered(UIButton button)
+    {
+        Vector3 p = button.transform.position;
+        return Host.Raycast(p.x, p.y, Camera.main.transform.position.z, 50) != button.GetComponent<Collider>();
     }
 
     /// <summary>A click at a point: the scripts see it in the next frame, and a button under it is tapped.</summary>

@@ -39,13 +39,14 @@ public static class Program
         while (!Host.QuitRequested)
         {
             double now = clock.Elapsed.TotalSeconds;
-            while (now >= waitUntil && lines.TryTake(out string line))
+            // One command a frame, as a player's touches come in frames.
+            if (now >= waitUntil && lines.TryTake(out string line))
             {
                 Console.WriteLine("> " + line);
                 string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length > 0 && words[0] == "quit") { Host.QuitRequested = true; break; }
-                if (words.Length == 2 && words[0] == "wait") { waitUntil = now + double.Parse(words[1], CultureInfo.InvariantCulture); break; }
-                Console.Write(Display.Command(line).TrimEnd('\n') + "\n");
+                if (words.Length > 0 && words[0] == "quit") break;
+                if (words.Length == 2 && words[0] == "wait") waitUntil = now + double.Parse(words[1], CultureInfo.InvariantCulture);
+                else Console.Write(Display.Command(line).TrimEnd('\n') + "\n");
             }
             Host.Frame((float)Math.Min(now - last, 0.1));
             last = now;

@@ -43,6 +43,12 @@ public static class Scene
         return b;
     }
 
+    /// <summary>A collider behind the window's own buttons that covers the screen behind it, up to y = top.</summary>
+    static void Backdrop(GameObject window, float top = 40)
+    {
+        Obj("Backdrop", window, 0, (top - 40) / 2, 0.05f).AddComponent<Collider>().size = new Vector3(100, top + 40, 1);
+    }
+
     static MeshRenderer Picture(string name, GameObject parent, float x, float y)
     {
         return Obj(name, parent, x, y, -0.1f).AddComponent<MeshRenderer>();
@@ -72,6 +78,7 @@ public static class Scene
     {
         GameObject go = Obj(name, null, 0, 0, z);
         MessageController m = go.AddComponent<MessageController>();
+        Backdrop(go);
         m.CaptionText = Text("Caption", go, 0, 6, caption);
         m.MessageText = Text("Message", go, 0, 2, message);
         Button(closeName, go, 0, -6, m, "Close");
@@ -176,12 +183,14 @@ public static class Scene
         MessageController opponentLeft = Message("OpponentLeft", -12, "Game over", "Your opponent has left the game.", "CloseMessage");
 
         GameObject bonusGo = Obj("DailyBonus", null, 0, 0, -15);
+        Backdrop(bonusGo);
         CongDayController bonus = bonusGo.AddComponent<CongDayController>();
         Text("Caption", bonusGo, 0, 6, "Daily bonus");
         bonus.ChipsText = Text("Chips", bonusGo, 0, 2);
         Button("CloseBonus", bonusGo, 0, -6, bonus, "Close");
 
         GameObject buyChipsGo = Obj("BuyChips", null, 0, 0, -12);
+        Backdrop(buyChipsGo);
         BuyChipsController buyChips = buyChipsGo.AddComponent<BuyChipsController>();
         string[] packs = { "Chips100", "Chips300", "Chips1000", "Chips3000", "Chips10000" };
         for (int i = 0; i < packs.Length; i++) Button(packs[i], buyChipsGo, -20 + 10 * i, 5, buyChips, "Set_" + i);
@@ -198,6 +207,7 @@ public static class Scene
             friendsLine.UserPics.Add(upc);
         }
         GameObject inviteGo = Obj("InviteFriends", null, 0, 0, -12);
+        Backdrop(inviteGo);
         InviteFriendsController invite = inviteGo.AddComponent<InviteFriendsController>();
         invite.FriendsLine = friendsLineGo;
         UIScrollList friendsHolder = Obj("Friends", inviteGo, 0, 20).AddComponent<UIScrollList>();
@@ -219,6 +229,7 @@ public static class Scene
         training.Steps = hints.Select((h, i) => Text("Step" + i, trainingGo, 0, 0, h).gameObject).ToList();
 
         GameObject gameOverGo = Obj("GameOver", null, 0, 0, -10);
+        Backdrop(gameOverGo);
         GameOverController gameOver = gameOverGo.AddComponent<GameOverController>();
         Text("Caption", gameOverGo, 0, 12, "Game over");
         gameOver.ScoreText = Text("Score", gameOverGo, 0, 8);
@@ -230,6 +241,7 @@ public static class Scene
         GameObject chipsLoseGo = ChipsGameOver("ChipsLose", "You did not reach the target score", false);
 
         GameObject giveChipsGo = Obj("TopScoreChips", null, 0, 0, -12);
+        Backdrop(giveChipsGo);
         GiveChipsController giveChips = giveChipsGo.AddComponent<GiveChipsController>();
         Text("Caption", giveChipsGo, 0, 6, "New top score!");
         giveChips.ScoreText = Text("Score", giveChipsGo, 0, 3);
@@ -237,12 +249,14 @@ public static class Scene
         Button("TakeChips", giveChipsGo, 0, -6, giveChips, "TakeChips");
 
         GameObject combinationGo = Obj("Combination", null, 0, 0, -14);
+        Backdrop(combinationGo);
         CollectCombinationController combination = combinationGo.AddComponent<CollectCombinationController>();
         combination.NameText = Text("Name", combinationGo, 0, 4);
         combination.WorthText = Text("Worth", combinationGo, 0, 0);
         Button("CloseCombination", combinationGo, 0, -6, combination, "Close");
 
         GameObject buyRoundsGo = Obj("ExtraRounds", null, 0, 0, -10);
+        Backdrop(buyRoundsGo);
         BuyRoundsController buyRounds = buyRoundsGo.AddComponent<BuyRoundsController>();
         Text("Caption", buyRoundsGo, 0, 6, "Buy extra rounds?");
         Button("BuyOneRound", buyRoundsGo, -15, 0, buyRounds, "Buy_1");
@@ -277,6 +291,7 @@ public static class Scene
 
         // The two-player desk
         GameObject endGo = Obj("MatchEnd", null, 0, 0, -10);
+        Backdrop(endGo);
         MultiplayerEndController end = endGo.AddComponent<MultiplayerEndController>();
         end.ResultText = Text("Result", endGo, 0, 12);
         end.Player1 = Player("Me", endGo, -15, 4, true);
@@ -338,9 +353,9 @@ public static class Scene
         GameObject bannerGo = Obj("Banner", menuGo, 25, 25);
         BannerCustomLoader banner = bannerGo.AddComponent<BannerCustomLoader>();
         banner.Content = Obj("Ad", bannerGo, 0, 0);
-        banner.Content.active = false;
         banner.Picture = Picture("AdPicture", banner.Content, 0, 0);
         Button("BannerBtn", banner.Content, 0, 0, menu, "Banner", 10, 4);
+        banner.Content.SetActiveRecursively(false);
         menu.bannerLoader = banner;
         menu.GameDesk = deskGo;
         menu.MultiDesk = multiGo;
@@ -416,6 +431,7 @@ public static class Scene
         Button("Refresh", lobbyGo, 40, -38, lobby, "InvokeUpdate", 10);
         Button("BackToMenu", lobbyGo, -40, -38, lobby, "Hide", 12);
         lobby.VIPSilverAccess = Obj("SilverAccess", lobbyGo, 0, 0, -3);
+        Backdrop(lobby.VIPSilverAccess, 30);
         Text("Caption", lobby.VIPSilverAccess, 0, 10, "VIP silver room: chips needed");
         lobby.VIPSilverChipsNeededText = Text("ChipsNeeded", lobby.VIPSilverAccess, 0, 6);
         lobby.VIPSilverBuyChipsBtn = Button("GetChips", lobby.VIPSilverAccess, -15, 0, menu, "MoreChips", 10).gameObject;
@@ -423,6 +439,7 @@ public static class Scene
         Button("BuySilver", lobby.VIPSilverAccess, 15, 0, lobby, "BuySilver", 10);
         lobby.VIPSilverAccess.SetActiveRecursively(false);
         lobby.VIPGPAccess = Obj("GoldPlatinumAccess", lobbyGo, 0, 0, -3);
+        Backdrop(lobby.VIPGPAccess, 30);
         Text("Caption", lobby.VIPGPAccess, 0, 10, "VIP gold and platinum rooms");
         lobby.VIPGPAccessBuyGoldBtn = Button("BuyGold", lobby.VIPGPAccess, -15, 0, lobby, "BuyGold", 10);
         Button("BuyPlatinum", lobby.VIPGPAccess, 15, 0, lobby, "BuyPlatinum", 12);
@@ -431,6 +448,7 @@ public static class Scene
         roots.Add(lobbyGo);
 
         GameObject newTableGo = Obj("NewTable", null, 0, -400);
+        Backdrop(newTableGo);
         CCTableController newTable = newTableGo.AddComponent<CCTableController>();
         Text("Caption", newTableGo, 0, 12, "New table");
         newTable.BetText = Text("TableBet", newTableGo, 0, 6);
@@ -454,9 +472,11 @@ public static class Scene
         director.WaitForOpponentWnd = Text("WaitForOpponent", null, 0, -200, "Waiting for an opponent...").transform;
         Button("CancelTable", director.WaitForOpponentWnd.gameObject, 0, -6, newTable, "CancelWaiting", 12);
         director.WaitingWnd = Text("Waiting", null, 0, -200, "Please wait...").transform;
-        roots.Add(director.WaitForLoginWnd.gameObject);
-        roots.Add(director.WaitForOpponentWnd.gameObject);
-        roots.Add(director.WaitingWnd.gameObject);
+        foreach (Transform waiting in new[] { director.WaitForLoginWnd, director.WaitForOpponentWnd, director.WaitingWnd })
+        {
+            Backdrop(waiting.gameObject);
+            roots.Add(waiting.gameObject);
+        }
 
         roots.Add(Obj("Store", null, 0, 0).AddComponent<StoreKitUniversalController>().gameObject);
         FlurryController flurry = Obj("Flurry", null, 0, 0).AddComponent<FlurryController>();
@@ -504,6 +524,7 @@ public static class Scene
     {
         GameObject go = Obj(name, null, 0, 0, -10);
         ChipsGameOverController c = go.AddComponent<ChipsGameOverController>();
+        Backdrop(go);
         Text("Caption", go, 0, 12, caption);
         c.Score = Text("Score", go, 0, 8);
         c.Chips = Text("Chips", go, 0, 5);

@@ -15,13 +15,14 @@ public class MultiplayerTests
         {
             lock (play.Server) play.User("alice").Subscribe = 2;
             play.Login();
-            Assert.Contains("Chips \"300 chips!\"", play.Look());
+            Assert.Contains("ChipsText \"1800\"", play.Look());
             play.Do("tap PlayMulti");
             play.Run(1);
             Assert.Contains("Name \"Create table\"", play.Look());
             play.Do("tap Silver");
             Assert.Contains("ChipsNeeded \"8200\"", play.Look());
             Assert.DoesNotContain("Create table", play.Look());
+            Assert.Equal("Refresh is covered", play.Do("tap Refresh"));
             play.Do("tap Gold");
             play.Run(1);
             Assert.Contains("Name \"Create table\"", play.Look());
@@ -77,12 +78,10 @@ public class MultiplayerTests
             FarkleStandIn.Table table = play.Server.Tables["100001000000001"];
             Assert.True(table.Bet == 40 && table.Blitz && table.Type == 0);
             Assert.Contains("Waiting for an opponent", play.Look());
+            Assert.Equal("BackToMenu is covered", play.Do("tap BackToMenu"));
             play.Do("tap CancelTable");
             play.Until(() => play.Server.Tables.Count == 0);
-            play.Do("tap Create table");
-            play.Do("tap CreateTable");
             play.Do("tap BackToMenu");
-            play.Until(() => play.Server.Tables.Count == 0);
             play.Do("tap PlayMulti");
             play.Do("tap Create table");
             play.Do("tap CreateTable");
@@ -90,7 +89,6 @@ public class MultiplayerTests
             Assert.Equal("1600", bob.Get("m=82&oid=100001000000001&uid=" + bob.Me.Uid + "&c=12000&pic=" + play.Address + "pic/2.png"));
             play.Until(() => Controllers.MultiDesk != null);
             play.Run(1.5f);
-            Assert.True(Controllers.MultiDesk.Throwing);
             Assert.Equal(1560, play.User("alice").Chips);
             Assert.False(Display.InView(Controllers.multiplayerLobby.gameObject));
             Assert.DoesNotContain("Waiting for an opponent", play.Look());

@@ -46,12 +46,13 @@ public sealed class Play : IDisposable
         Run(0.5f);
     }
 
-    /// <summary>Logs in through the menu's button and waits for the player's data and the leaderboard.</summary>
+    /// <summary>Logs in through the menu's button, waits for the player's data and the leaderboard, and closes the daily bonus.</summary>
     public void Login()
     {
         Do("tap LoginWithFB");
         Until(() => Controllers.PLController.Me != null && Controllers.PLController.ShowHideBtn.controlIsEnabled);
         Run(2);
+        if (Enabled("CloseBonus")) Do("tap CloseBonus");
     }
 
     public User User(string name)

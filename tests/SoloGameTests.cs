@@ -38,6 +38,7 @@ public class SoloGameTests
             play.Pick(0, 1, 2, 3, 5, 6);
             Assert.Equal(10, tutorial.TrainingStep);
             play.Run(1.1f);
+            play.Do("tap CloseCombination");
             play.Do("tap Roll");
             play.Run(1.1f);
             play.Pick(1, 2);
