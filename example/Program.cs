@@ -39,7 +39,9 @@ public static class Program
         while (!Host.QuitRequested)
         {
             double now = clock.Elapsed.TotalSeconds;
-            // One command a frame, as a player's touches come in frames.
+            Host.Frame((float)Math.Min(now - last, 0.1));
+            last = now;
+            // One command a frame, after it, as a player's touches come in frames.
             if (now >= waitUntil && lines.TryTake(out string line))
             {
                 Console.WriteLine("> " + line);
@@ -48,8 +50,6 @@ public static class Program
                 if (words.Length == 2 && words[0] == "wait") waitUntil = now + double.Parse(words[1], CultureInfo.InvariantCulture);
                 else Console.Write(Display.Command(line).TrimEnd('\n') + "\n");
             }
-            Host.Frame((float)Math.Min(now - last, 0.1));
-            last = now;
             Thread.Sleep(15);
         }
         Console.WriteLine("bye");
