@@ -44,7 +44,7 @@ public class MultiplayerLobbyController : MonoBehaviour
             {
                 StartCoroutine(UpdateTableList()); //first update should be immidately
             }
-            if (TableIsCreated)
+            if (isEnabled && TableIsCreated)
                 StartCoroutine(WaitForRivalConnect());
 
             Debug.Log((isEnabled) ? "Lobby update Started!" : "Lobby update Canceled!");
@@ -89,7 +89,7 @@ public class MultiplayerLobbyController : MonoBehaviour
                         {
                             newData.Add(mt);
                         }
-                        else 
+                        else if (!TableIsCreated)
                         {
                             TableIsCreated = true;
                             StartCoroutine(WaitForRivalConnect());

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -95,6 +98,55 @@ public class MultiplayerTests
             List<string> got = bob.Receive();
             Assert.StartsWith("5,", got[0]);
             Assert.Equal(7, got[1].Split(',').Length);
+        }
+    }
+
+    /// <summary>Points the game server's address at a listener that answers nothing for these seconds, and counts the polls for a rival (m=83).</summary>
+    static int RivalPolls(Play play, float seconds)
+    {
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        string address = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/", server = Controllers.ServerAddress;
+        free.Stop();
+        HttpListener listener = new HttpListener();
+        listener.Prefixes.Add(address);
+        listener.Start();
+        int polls = 0;
+        new Thread(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    HttpListenerContext c = listener.GetContext();
+                    if (c.Request.QueryString["m"] == "83") Interlocked.Increment(ref polls);
+                    c.Response.Close();
+                }
+            }
+            catch (HttpListenerException) { }
+        }) { IsBackground = true }.Start();
+        Controllers.ServerAddress = address;
+        play.Run(seconds);
+        Controllers.ServerAddress = server;
+        listener.Stop();
+        return polls;
+    }
+
+    [Fact]
+    public void ATableLeftFromAnEarlierLaunchIsWaitedForByOnePollAndNoMoreAfterSwitchingToALockedRoom()
+    {
+        using (Play play = new Play("alice"))
+        {
+            new Rival(play, "alice").CreateTable(50, false);
+            play.Login();
+            play.Do("tap PlayMulti");
+            play.Run(1);
+            Assert.True(Controllers.multiplayerLobby.TableIsCreated);
+            play.Do("tap Refresh");
+            Assert.Equal(1, RivalPolls(play, 4));
+            play.Do("tap Gold");
+            Assert.Empty(play.Server.Tables);
+            Assert.Equal(0, RivalPolls(play, 7));
         }
     }
 
