@@ -196,6 +196,10 @@ public class PlayersListController : MonoBehaviour
 		yield return gFr;
 		yield return gAll;
 		
+		if(FriendList == null || FriendList.data == null) {
+			yield break;
+		}
+		
 		upScope = UserPicScope.Friends;
 		upSorting = UserPicSorting.Chips;
 		
@@ -278,7 +282,7 @@ public class PlayersListController : MonoBehaviour
 		Debug.Log(frReq.text);
 		
 		if(string.IsNullOrEmpty(frReq.error)) {
-			if(frReq.text[0] == '{') {
+			if(frReq.text.StartsWith("{")) {
 				AllList = JsonMapper.ToObject<FBFriendList>(frReq.text);
 				if(AllList.data != null) {
 					string allPlUids = string.Empty;
@@ -292,7 +296,7 @@ public class PlayersListController : MonoBehaviour
 					yield return frReq;
 					Debug.Log("[GetAllPlayers] Facebook answer: " + frReq.text);
 					if(string.IsNullOrEmpty(frReq.error)) {
-						if(frReq.text[0] == '{') {
+						if(frReq.text.StartsWith("{")) {
 							FBFriendList fbfl = JsonMapper.ToObject<FBFriendList>(frReq.text);
 							if(fbfl.data != null) {
 								List<FBUser> fbFilData = new List<FBUser>(fbfl.data);
