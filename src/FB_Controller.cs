@@ -65,7 +65,6 @@ public static class FB_Controller
 					if (string.IsNullOrEmpty (atReq.error) && atReq.text != null)
 					{
 						Access_Token = atReq.text;
-						attempt--;
 						if (!string.IsNullOrEmpty (Access_Token))
 						{
 							Debug.Log ("Access_token response received");
@@ -90,6 +89,7 @@ public static class FB_Controller
 							break;
 						}
 					}
+					attempt--;
 					yield return new WaitForSeconds (5.0f);
 				} while (attempt > 0);
 				
@@ -101,6 +101,8 @@ public static class FB_Controller
 						OnAuthTimeout();
 				}
 			}
+			else if (OnAuthError != null)
+				OnAuthError();
 		}
 		else // Пришла та же ошибка, когда не удалось получить access_token
 		{

@@ -44,6 +44,30 @@ public class OnlineTests
         }
     }
 
+    [Fact]
+    public void TheWebLoginFlowTimesOutAfterTwelvePollsAndATokenOnTheTwelfthPollLogsIn()
+    {
+        using (Play play = new Play())
+        {
+            string server = Controllers.ServerAddress;
+            Controllers.mainMenuController.StartCoroutine(FB_Controller.FB_Auth());
+            play.Until(() => FB_Controller.Unity_Token != string.Empty);
+            Controllers.ServerAddress = "http://127.0.0.1:9/";
+            play.Run(61);
+            Assert.Contains("Message \"Authentication failed!\"", play.Look());
+            Controllers.ServerAddress = server;
+            play.Do("tap CloseError");
+
+            Controllers.mainMenuController.StartCoroutine(FB_Controller.FB_Auth());
+            play.Until(() => FB_Controller.Unity_Token != string.Empty);
+            play.Run(52);
+            new System.Net.Http.HttpClient().GetStringAsync(server + "auth.php?id=" + FB_Controller.Unity_Token + "&access_token=" + play.User("bob").Token).Wait();
+            play.Run(10);
+            Assert.True(FB_Controller.IsLoggedIn);
+            Assert.DoesNotContain("Authentication failed!", play.Look());
+        }
+    }
+
     [Theory]
     [InlineData(null, false, false, "Authentication failed!")]
     [InlineData("alice", true, false, "Cannot connect to the server")]
@@ -59,7 +83,6 @@ public class OnlineTests
             play.Run(1);
             Assert.False(FB_Controller.IsLoggedIn);
             Assert.True(play.Enabled("LoginWithFB"));
-            Host.Exceptions.RemoveAll(e => user == "zed" && e.StackTrace.Contains("SortPlayerList"));
         }
     }
 
