@@ -8,7 +8,9 @@ public class InvFriendBtnController : MonoBehaviour
 
     public void InviteFriends()
     {
-        // Every call creates a new window and replaces ifc.
+        // One window at a time: a call while this button's window is open does nothing.
+        if (ifc != null)
+            return;
         ifc = ((GameObject)Instantiate(InviteWindow)).GetComponent<InviteFriendsController>();
         // Init runs 0.7 seconds later rather than in the same frame.
         Invoke("DoInit", 0.7f);

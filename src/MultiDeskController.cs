@@ -1472,7 +1472,7 @@ public class MultiDeskController : MonoBehaviour
 
             if (_player2.error != null)
                 yield break;
-            if (_player2.data == null)
+            if (_player2.data == null || _player2.data.Length == 0)
                 yield break;
 
             Debug.Log("Имя противника: " + _player2.data[0].first_name);

@@ -43,8 +43,9 @@ public class TablesLineController : MonoBehaviour
     {
         WWW picReq = new WWW(url);
         yield return picReq;
-        if (string.IsNullOrEmpty(picReq.error) && picReq.texture != null)
-            Pictures[slot].material.mainTexture = picReq.texture;
+        Texture2D picture = picReq.texture;
+        if (string.IsNullOrEmpty(picReq.error) && picture != null)
+            Pictures[slot].material.mainTexture = picture;
     }
 
     public void OnSlot0() { OnSlot(0); }

@@ -37,7 +37,7 @@ public class TimerController : MonoBehaviour
 				Debug.Log("Прошло проверку ожидания");
 				if(OnEndGame != null)
 					OnEndGame();
-				yield return null;
+				yield break;
 			}
 			yield return new WaitForSeconds(1.0f);
 		}

@@ -33,7 +33,8 @@ public class TrainingController : MonoBehaviour
 	/// <param name="_step">Шаг</param>
 	public void ShowStep(int _step)
 	{
-		Steps[TrainingStep].SetActiveRecursively(false);
+		if(TrainingStep >= 0 && TrainingStep < Steps.Count)
+			Steps[TrainingStep].SetActiveRecursively(false);
 		TrainingStep = _step;
 		Steps[TrainingStep].SetActiveRecursively(true);
 	}
@@ -43,7 +44,8 @@ public class TrainingController : MonoBehaviour
 	/// </summary>
 	public void NextStep()
 	{
-		Steps[TrainingStep].SetActiveRecursively(false);
+		if(TrainingStep >= 0 && TrainingStep < Steps.Count)
+			Steps[TrainingStep].SetActiveRecursively(false);
 		TrainingStep++;
 		if(TrainingStep < Steps.Count)
 			Steps[TrainingStep].SetActiveRecursively(true);
@@ -54,7 +56,8 @@ public class TrainingController : MonoBehaviour
 	/// </summary>
 	public void PreviousStep()
 	{
-		Steps[TrainingStep].SetActiveRecursively(false);
+		if(TrainingStep >= 0 && TrainingStep < Steps.Count)
+			Steps[TrainingStep].SetActiveRecursively(false);
 		TrainingStep--;
 		if(TrainingStep >= 0 && TrainingStep < Steps.Count)
 			Steps[TrainingStep].SetActiveRecursively(true);
@@ -65,6 +68,7 @@ public class TrainingController : MonoBehaviour
 	/// </summary>
 	public void HideTrainingStep()
 	{
-		Steps[TrainingStep].SetActiveRecursively(false);
+		if(TrainingStep >= 0 && TrainingStep < Steps.Count)
+			Steps[TrainingStep].SetActiveRecursively(false);
 	}
 }

@@ -67,8 +67,9 @@ public class UserPicController : MonoBehaviour
 			WWW avaReq = new WWW(curList.data[ListID].pic);
 			yield return avaReq;
 			
-			if(string.IsNullOrEmpty(avaReq.error) && avaReq.texture != null) {
-				curList.data[ListID].Avatar = avaReq.texture;
+			Texture2D avatar = avaReq.texture;
+			if(string.IsNullOrEmpty(avaReq.error) && avatar != null) {
+				curList.data[ListID].Avatar = avatar;
 			}
 		}
 
