@@ -269,7 +269,7 @@ public static class Scene
         DeskAnimation(deskGo, "SaveCurrentMinilevel");
         desk.AddingTable = Text("HotDice", deskGo, 0, 15, "Hot dice!").gameObject;
         desk.Player1 = Player("Player", deskGo, 30, 32, false);
-        desk.NoAvatаr = Blank("no avatar");
+        desk.NoAvatar = Blank("no avatar");
         desk.Halo = Halo(deskGo);
         desk.ScoreTable = ScoreTable("Score", deskGo, -45, 35, scoreLine);
         desk.ThrowButton = Button("Roll", deskGo, 40, 20, desk, "Roll");

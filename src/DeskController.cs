@@ -28,7 +28,7 @@ public class DeskController : MonoBehaviour {
 	// Игровые обьекты
 	public GameObject AddingTable;
 	public PlayerController Player1;
-	public Texture NoAvatаr;
+	public Texture NoAvatar;
 	public HaloController Halo;
 	public ScoreController ScoreTable;
 	public int Loh = 0;
@@ -1052,7 +1052,7 @@ public class DeskController : MonoBehaviour {
 		if (Controllers.PLController != null && Controllers.PLController.Me != null) {
 			Player1.SetData(Controllers.PLController.Me.Avatar, Controllers.PLController.Me.ChipsCount);
 		} else {
-			Player1.SetData(NoAvatаr, 0);
+			Player1.SetData(NoAvatar, 0);
 		}
 	}
 	
