@@ -42,7 +42,7 @@ public class BuyChipsController : MonoBehaviour
 	
 	public void OnClose() 
 	{
-		Controllers.soundController.PlaySound(1);
+		Controllers.soundController.PlaySound((int)Sounds.ON_BUTTON_CLICK);
 		Destroy(gameObject);
 	}
 	

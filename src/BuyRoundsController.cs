@@ -36,7 +36,7 @@ public class BuyRoundsController : MonoBehaviour
 	
 	public void No() 
 	{
-		Controllers.soundController.PlaySound(1);
+		Controllers.soundController.PlaySound((int)Sounds.ON_BUTTON_CLICK);
 		
 		Controllers.director.PopBackState();
 		OnBack();

@@ -187,7 +187,7 @@ public class MultiDeskController : MonoBehaviour
     public void ClickHelp()
     {
         GameObject Help = (GameObject)Instantiate(CombinationsWindow);
-        Controllers.soundController.PlaySound(1);
+        Controllers.soundController.PlaySound((int)Sounds.ON_BUTTON_CLICK);
     }
 
     /// <summary>
@@ -195,7 +195,7 @@ public class MultiDeskController : MonoBehaviour
     /// </summary>
     public void BackToLobby()
     {
-        Controllers.soundController.PlaySound(1);
+        Controllers.soundController.PlaySound((int)Sounds.ON_BUTTON_CLICK);
         Controllers.mainMenuController.transform.position = new Vector3(0,0,0);
         Controllers.mainMenuController.Init();
         Destroy(gameObject);
@@ -203,7 +203,7 @@ public class MultiDeskController : MonoBehaviour
 
     public void ContinueMultiplayer()
     {
-        Controllers.soundController.PlaySound(1);
+        Controllers.soundController.PlaySound((int)Sounds.ON_BUTTON_CLICK);
         Controllers.mainMenuController.transform.position = new Vector3(0,0,0);
         Controllers.mainMenuController.Init();
     }
@@ -503,7 +503,7 @@ public class MultiDeskController : MonoBehaviour
         ThrowButton.controlIsEnabled = false;
         SaveButton.controlIsEnabled = false;
 
-        Controllers.soundController.PlaySound(5);
+        Controllers.soundController.PlaySound((int)Sounds.ON_SHAKY_CLICK);
     }
     /// <summary>
     /// При неудачном броске переход хода
@@ -581,7 +581,7 @@ public class MultiDeskController : MonoBehaviour
                 TimerLeft.ShowTimer(true);
             }
 
-            Controllers.soundController.PlaySound(7);
+            Controllers.soundController.PlaySound((int)Sounds.ON_HOHOTALE);
             Halo.HideHalo();
             _wait = true;
         }
@@ -869,7 +869,7 @@ public class MultiDeskController : MonoBehaviour
             // Проверка результата
             CheckScore();
             // Проигрывание звука
-            Controllers.soundController.PlaySound(3);
+            Controllers.soundController.PlaySound((int)Sounds.ON_FRY_PAN);
         }
     }
     
@@ -917,7 +917,7 @@ public class MultiDeskController : MonoBehaviour
 
                         Refresh();
                         CheckScore();
-                        Controllers.soundController.PlaySound(3);
+                        Controllers.soundController.PlaySound((int)Sounds.ON_FRY_PAN);
                     }
                     break;
                 case "2":
@@ -939,7 +939,7 @@ public class MultiDeskController : MonoBehaviour
 
                         Refresh();
                         CheckScore();
-                        Controllers.soundController.PlaySound(3);
+                        Controllers.soundController.PlaySound((int)Sounds.ON_FRY_PAN);
                     }
                     break;
                 case "3":
@@ -1174,7 +1174,7 @@ public class MultiDeskController : MonoBehaviour
             SaveButton.controlIsEnabled = false;
             _globalAnimation.Play("Adding");
 
-            Controllers.soundController.PlaySound(0);
+            Controllers.soundController.PlaySound((int)Sounds.ON_ADDING_SHOW);
 
             AddingTable.SetActiveRecursively(true);
             foreach (CubicController item in PointsOnComboLine[CurrentComboLine].Cubics)
@@ -1437,7 +1437,7 @@ public class MultiDeskController : MonoBehaviour
             Controllers.director.UpdateChips(_WinnerChips * 2, null);
             Controllers.director.UpdateRaiting(Controllers.PLController.Me.uid,true, 0,0);
             Controllers.director.UpdateRaiting(ID_2, false, Player2Rating, Player2Wins);
-            Controllers.soundController.PlaySound(6);
+            Controllers.soundController.PlaySound((int)Sounds.ON_GAME_OVER);
         }
         else
         {
@@ -1446,7 +1446,7 @@ public class MultiDeskController : MonoBehaviour
             Player2Wins++;
             Controllers.PLController.Me.Raiting--;
 
-            Controllers.soundController.PlaySound(4);
+            Controllers.soundController.PlaySound((int)Sounds.ON_GAME_OVER_BAD);
         }
 
         // Показать результат

@@ -55,7 +55,7 @@ public class TablesLineController : MonoBehaviour
 
     void OnSlot(int slot)
     {
-        Controllers.soundController.PlaySound(1);
+        Controllers.soundController.PlaySound((int)Sounds.ON_BUTTON_CLICK);
         if (tables[slot] == null)
             Controllers.multiplayerLobby.CCtableRef.Show();
         else if (tables[slot].bet > Controllers.PLController.Me.ChipsCount)
