@@ -353,7 +353,7 @@ public class DeskController : MonoBehaviour {
 	}
 	
 	public void ClickHelp() {
-		GameObject combinationsWindow = (GameObject)Instantiate(CombinationsWindow);
+		Instantiate(CombinationsWindow);
 		Controllers.soundController.PlaySound((int)Sounds.ON_BUTTON_CLICK);
 	}
 	

@@ -1,14 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Holds no behaviour; the constructor and Unity callbacks are all empty.
+/// Holds no behaviour; its Unity callbacks are empty.
 /// </summary>
 public class InviteWindowController : MonoBehaviour
 {
-    public InviteWindowController()
-    {
-    }
-
     void Start()
     {
     }

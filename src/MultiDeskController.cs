@@ -186,7 +186,7 @@ public class MultiDeskController : MonoBehaviour
     /// </summary>
     public void ClickHelp()
     {
-        GameObject Help = (GameObject)Instantiate(CombinationsWindow);
+        Instantiate(CombinationsWindow);
         Controllers.soundController.PlaySound((int)Sounds.ON_BUTTON_CLICK);
     }
 
@@ -1418,7 +1418,7 @@ public class MultiDeskController : MonoBehaviour
         TimerLeft.HideTimer(true);
         TimerRight.HideTimer(true);
 
-        GameObject _gameover = (GameObject)Instantiate(LeftGameWindow);
+        Instantiate(LeftGameWindow);
     }
     #endregion
 

@@ -147,7 +147,6 @@ public class PlayersListController : MonoBehaviour
 
 						if(Me.LastActivityDay != fbUS.dt) {
 							int chipsCnt = 100;
-							chipsCnt = 100;
 							if((Me.Subscribe & SubscribeType.Silver) == SubscribeType.Silver) {
 								chipsCnt = 200;
 							}
