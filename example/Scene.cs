@@ -368,7 +368,7 @@ public static class Scene
         players.OpenedPos = new Vector3(0, -25, -5);
         players.UserPicTemplate = userPic;
         players.InviteFriendsTemplate = inviteSlot;
-        players.ShowHideBtn = Button("Leaderboard", listGo, 40, 22, players, "ShowHide", 12);
+        players.ShowHideBtn = Button("Leaderboard", listGo, 0, 22, players, "ShowHide", 12);
         for (int i = 0; i < 3; i++)
         {
             UserPicController top = UserPicTemplate(Obj("Top" + (i + 1), listGo, -45 + 8 * i, 0), inviteGo);
